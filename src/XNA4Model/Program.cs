@@ -6,6 +6,7 @@ namespace XNA4Model {
 		/// </summary>
 		private static void Main(string[] args)
 		{
+			System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener());
 			// the game is disposed once Run returns.
 			using (Game1 game = new Game1())
 			{
