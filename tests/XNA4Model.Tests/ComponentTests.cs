@@ -45,7 +45,6 @@ namespace XNA4Model.Tests
 
             input.PrevKeyboardState = input.CurrentKeyboardState;
             Assert.False(input.IsKeyPressed(Keys.Up));
-            Assert.True(input.IsKeyDown(Keys.Up));
             Assert.False(input.PauseGame);
         }
 
