@@ -116,8 +116,8 @@ namespace XNA4Model
                 for(int i=0; i < modelList.Length; i++)
                 {
                     // Sphere is set once in the ModelNode constructor from the node's Position and
-                    // Scale.
-                    BoundingSphere sphere = modelList[i].Sphere;
+                    // Scale; the group's World moves it to where the model is drawn.
+                    BoundingSphere sphere = modelList[i].Sphere.Transform(modelList[i].World);
                     // Null means a miss; otherwise this is the distance along the ray, in world
                     // units because the direction is normalized.
                     float? distance = pickRay.Intersects(sphere);

@@ -1,4 +1,7 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using XNA4;
@@ -36,6 +39,17 @@ namespace XNA4Model.Tests
 
     public class GameTests
     {
+        [DllImport("libSDL2-2.0.so.0")]
+        static extern void SDL_PumpEvents();
+
+        // xdotool works the X server's pointer as a person would; the game sees it once SDL has
+        // taken in the server's events.
+        static void Pointer(string xdotoolArgs)
+        {
+            Process.Start("xdotool", xdotoolArgs).WaitForExit();
+            SDL_PumpEvents();
+        }
+
         [Fact]
         public void StartLoadsTheContentAndPutsEachSphereOnItsModel()
         {
@@ -74,6 +88,28 @@ namespace XNA4Model.Tests
             Assert.Equal(new Vector3(0, 0, -1), node.World.Translation);
             game.Pad(new GamePadTriggers(), new GamePadButtons(Buttons.A));
             Assert.Equal(Matrix.Identity, node.World);
+        }
+
+        [Fact]
+        public void HeldClickPicksTheModelWhereTheGroupHasMovedIt()
+        {
+            using var game = new TestGame();
+            for (int i = 0; i < 4; i++)
+                game.Press(Keys.Up);
+            ModelNode node = game.Nodes[0];
+            var camera = (Base3DCamera)game.Services.GetService(typeof(Base3DCamera));
+            Vector3 shown = game.GraphicsDevice.Viewport.Project(node.Position, camera.Projection, camera.View, node.World);
+            Rectangle window = game.Window.ClientBounds;
+            var log = new StringWriter();
+            var listener = new TextWriterTraceListener(log);
+
+            Trace.Listeners.Add(listener);
+            Pointer($"mousemove {window.X + (int)shown.X} {window.Y + (int)shown.Y} mousedown 1");
+            game.Press();
+            Pointer("mouseup 1");
+            Trace.Listeners.Remove(listener);
+
+            Assert.Contains("selected = 0", log.ToString());
         }
     }
 }
