@@ -59,9 +59,12 @@ namespace XNA4
             Scale = scale;
             Rotation = rotate;            
             // Both bounds need mesh loaded, and the sphere also reads Position and Scale, so those
-            // are assigned first.
-            volume = UpdateBoundingBox();
-            Sphere = UpdateBoundingSphere();
+            // are assigned first. Without a model both stay empty.
+            if (mesh != null)
+            {
+                volume = UpdateBoundingBox();
+                Sphere = UpdateBoundingSphere();
+            }
             System.Diagnostics.Trace.WriteLine("sphere = " + Sphere);
 
             gd = game.GraphicsDevice;

@@ -62,6 +62,7 @@ namespace XNA4Model.Tests
                 Assert.Equal(node.Position, node.Sphere.Center);
                 Assert.Equal(node.mesh.Meshes[0].BoundingSphere.Radius * node.Scale, node.Sphere.Radius, 3);
             }
+            Assert.Null(new ModelNode(game, "").mesh);
         }
 
         [Fact]
