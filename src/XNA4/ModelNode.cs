@@ -155,8 +155,8 @@ namespace XNA4
             // SDK sample models is a more complex model which gets the transforms
             // as per the example in the howto              
             Matrix[] transforms = new Matrix[mesh.Bones.Count];
-            // Absolute transforms place every bone relative to the model root; the BasicEffect
-            // path indexes them by ParentBone.Index.
+            // Absolute transforms place every bone relative to the model root; both paths index
+            // them by ParentBone.Index.
             mesh.CopyAbsoluteBoneTransformsTo(transforms);
 
             // draw the model. A model can have multiple meshs, so loop
@@ -174,7 +174,7 @@ namespace XNA4
                         meshPart.Effect = ToonEffect;
                         // Row vectors, applied left to right: bone, scale, rotation, move to
                         // Position, then the shared World.
-                        ToonEffect.Parameters["World"].SetValue(mesh.ParentBone.Transform * Matrix.CreateScale(Scale) *
+                        ToonEffect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateScale(Scale) *
                                                              Matrix.CreateFromQuaternion(Rotation) *
                                                              Matrix.CreateTranslation(Position) *
                                                              World);
@@ -191,7 +191,7 @@ namespace XNA4
                         // of where the mesh is.
 
                         ToonEffect.Parameters["WorldInverseTranspose"].
-                            SetValue(Matrix.Transpose(Matrix.Invert(mesh.ParentBone.Transform * Matrix.CreateScale(Scale) *
+                            SetValue(Matrix.Transpose(Matrix.Invert(transforms[mesh.ParentBone.Index] * Matrix.CreateScale(Scale) *
                                                              Matrix.CreateFromQuaternion(Rotation) *
                                                              Matrix.CreateTranslation(Position) *
                                                              World)));
