@@ -166,11 +166,12 @@ namespace XNA4
                 // current ModelMesh.
                 foreach (ModelMesh mesh in mesh.Meshes)
                 {
+                    Effect[] sharedEffects = mesh.MeshParts.Select(part => part.Effect).ToArray();
                     foreach (ModelMeshPart meshPart in mesh.MeshParts)
                     {
                         // This replaces the part's effect on the Model itself. ContentManager
-                        // hands out one instance per asset name, so other nodes loaded from the
-                        // same asset see the change.
+                        // hands out one instance per asset name, so the parts' own effects are
+                        // put back after the draw for other nodes loaded from the same asset.
                         meshPart.Effect = ToonEffect;
                         // Row vectors, applied left to right: bone, scale, rotation, move to
                         // Position, then the shared World.
@@ -199,6 +200,8 @@ namespace XNA4
                         ToonEffect.Parameters["Texture"].SetValue(ToonTexture);
                     }
                     mesh.Draw();
+                    for (int i = 0; i < sharedEffects.Length; i++)
+                        mesh.MeshParts[i].Effect = sharedEffects[i];
                 }
             }
             else
