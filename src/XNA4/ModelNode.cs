@@ -20,7 +20,7 @@ namespace XNA4
         public Vector3 Position;
         public float Scale;
         public Quaternion Rotation;
-        public Matrix World;
+        public Matrix World = Matrix.Identity;
         public Matrix View;
         public Matrix Projection;
         public bool Toon = false;
