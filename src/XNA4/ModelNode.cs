@@ -105,8 +105,8 @@ namespace XNA4
                     int vertexBufferSize = m.NumVertices * vertexStride;
                     // float array to hold vertex data    
                     float[] vertexData = new float[vertexBufferSize / sizeof(float)];
-                    // Get the vertices, using GetData on the VertexBuffer in the meshpart
-                    m.VertexBuffer.GetData<float>(vertexData);
+                    // Get the part's vertices, from its VertexOffset on, using GetData on the VertexBuffer
+                    m.VertexBuffer.GetData<float>(m.VertexOffset * vertexStride, vertexData, 0, vertexData.Length, sizeof(float));
                     // iterate through vertices 
                     for (int i = 0; i < vertexBufferSize / sizeof(float); i += vertexStride / sizeof(float))
                     {
