@@ -15,7 +15,7 @@ namespace XNA4
     /// </summary>
     public class ModelNode : Microsoft.Xna.Framework.DrawableGameComponent 
     {
-        public Model mesh;
+        public Model model;
         private String name;
         public Vector3 Position;
         public float Scale;
@@ -46,8 +46,8 @@ namespace XNA4
         {
 
             name = modelAssetName;            
-            if (game.Content != null && mesh == null && name != String.Empty)
-                mesh = game.Content.Load<Model>(name);            
+            if (game.Content != null && model == null && name != String.Empty)
+                model = game.Content.Load<Model>(name);            
             // The toon assets are loaded only when asked for; Draw takes the toon path just when
             // ToonEffect is set.
             if (game.Content != null && toon)
@@ -58,9 +58,9 @@ namespace XNA4
             Position = position;
             Scale = scale;
             Rotation = rotate;            
-            // Both bounds need mesh loaded, and the sphere also reads Position and Scale, so those
-            // are assigned first. Without a model both stay empty.
-            if (mesh != null)
+            // Both bounds need the model loaded, and the sphere also reads Position and Scale, so
+            // those are assigned first. Without a model both stay empty.
+            if (model != null)
             {
                 volume = UpdateBoundingBox();
                 Sphere = UpdateBoundingSphere();
@@ -93,11 +93,11 @@ namespace XNA4
             // both; with no vertices the box stays inverted.
             Vector3 modelVertsMax = new Vector3(float.MinValue, float.MinValue, float.MinValue);
             // for each mesh and for each meshpart get vertex and determine max/min for each dimension
-            foreach (ModelMesh meshPart in mesh.Meshes)
+            foreach (ModelMesh mesh in model.Meshes)
             {                
                 // Stride is in bytes and the float step is stride / 4. With a 32-byte vertex the
                 // loop reads floats 0-2, 8-10, 16-18 and so on.
-                foreach (ModelMeshPart m in meshPart.MeshParts)
+                foreach (ModelMeshPart m in mesh.MeshParts)
                 {                    
                     // vertex declaration, which includes the size of a vertex.
                     int vertexStride = m.VertexBuffer.VertexDeclaration.VertexStride;
@@ -128,7 +128,7 @@ namespace XNA4
         protected BoundingSphere UpdateBoundingSphere()
         {
             BoundingSphere sphere = new BoundingSphere();
-            foreach(ModelMesh m in mesh.Meshes)
+            foreach(ModelMesh m in model.Meshes)
             {
 
                 // A zero radius marks the sphere as still empty, so the first mesh's sphere is
@@ -150,21 +150,19 @@ namespace XNA4
         public override void Draw(GameTime gameTime)
         {
             // Without a model nothing is drawn, not even the sphere.
-            if (mesh == null) return;
+            if (model == null) return;
             // if not using BasicEffect to get the correct transforms,
             // SDK sample models is a more complex model which gets the transforms
             // as per the example in the howto              
-            Matrix[] transforms = new Matrix[mesh.Bones.Count];
+            Matrix[] transforms = new Matrix[model.Bones.Count];
             // Absolute transforms place every bone relative to the model root; both paths index
             // them by ParentBone.Index.
-            mesh.CopyAbsoluteBoneTransformsTo(transforms);
+            model.CopyAbsoluteBoneTransformsTo(transforms);
 
             // draw the model. A model can have multiple meshs, so loop
             if (ToonEffect != null)
             {
-                // In the header, mesh.Meshes still names the field; inside the loop, mesh is the
-                // current ModelMesh.
-                foreach (ModelMesh mesh in mesh.Meshes)
+                foreach (ModelMesh mesh in model.Meshes)
                 {
                     Effect[] sharedEffects = mesh.MeshParts.Select(part => part.Effect).ToArray();
                     foreach (ModelMeshPart meshPart in mesh.MeshParts)
@@ -206,18 +204,18 @@ namespace XNA4
             }
             else
             {
-                foreach (ModelMesh mesh in mesh.Meshes)
+                foreach (ModelMesh mesh in model.Meshes)
                 {
                     // The foreach casts each effect, so every effect on these meshes must be a
                     // BasicEffect or the cast throws.
-                    foreach (BasicEffect meshPart in mesh.Effects)
+                    foreach (BasicEffect effect in mesh.Effects)
                     {
-                        meshPart.EnableDefaultLighting();
-                        meshPart.World = transforms[mesh.ParentBone.Index] * Matrix.CreateScale(Scale) *
-                                         Matrix.CreateFromQuaternion(Rotation) *
-                                         Matrix.CreateTranslation(Position) * World;
-                        meshPart.View = View;
-                        meshPart.Projection = Projection;
+                        effect.EnableDefaultLighting();
+                        effect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateScale(Scale) *
+                                       Matrix.CreateFromQuaternion(Rotation) *
+                                       Matrix.CreateTranslation(Position) * World;
+                        effect.View = View;
+                        effect.Projection = Projection;
                     }
                     mesh.Draw();
                 }

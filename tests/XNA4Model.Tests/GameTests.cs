@@ -60,9 +60,9 @@ namespace XNA4Model.Tests
             foreach (ModelNode node in game.Nodes)
             {
                 Assert.Equal(node.Position, node.Sphere.Center);
-                Assert.Equal(node.mesh.Meshes[0].BoundingSphere.Radius * node.Scale, node.Sphere.Radius, 3);
+                Assert.Equal(node.model.Meshes[0].BoundingSphere.Radius * node.Scale, node.Sphere.Radius, 3);
             }
-            Assert.Null(new ModelNode(game, "").mesh);
+            Assert.Null(new ModelNode(game, "").model);
         }
 
         [Fact]
