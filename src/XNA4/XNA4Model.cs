@@ -146,7 +146,7 @@ namespace XNA4 {
 		/// </summary>
 		public static void Rotate(Vector3 axis, float angle, ref Quaternion rotation) {
 			// the local axis is turned into world space by the current rotation.
-			axis = Vector3.Transform(axis, Matrix.CreateFromQuaternion(rotation)); ;
+			axis = Vector3.Transform(axis, Matrix.CreateFromQuaternion(rotation));
 			// normalizing stops repeated rotations from drifting off unit length.
 			rotation = Quaternion.Normalize(Quaternion.CreateFromAxisAngle(axis, angle) * rotation);
 		}

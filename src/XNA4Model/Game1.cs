@@ -61,7 +61,7 @@ namespace XNA4Model
             // The half turn about Y (Pi radians) makes this model face the opposite way from the
             // others.
             modelList[0] = new ModelNode(this, "Model\\p1_wedge", new Vector3(0f, -150f, 0f), 0.1f,
-                Quaternion.CreateFromAxisAngle(new Vector3(0f, 1f, 0f), MathHelper.Pi), false);
+                Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.Pi), false);
             Components.Add(modelList[0]);
 
             modelList[1] = new ModelNode(this, "Model\\airplane2", new Vector3(-400f,0f,0f), 20f,
@@ -145,8 +145,8 @@ namespace XNA4Model
             MouseState mouseState = Mouse.GetState();
             int mouseX = mouseState.X;
             int mouseY = mouseState.Y;
-            Vector3 nearPoint = new Vector3((float)mouseX, (float)mouseY, 0);
-            Vector3 farPoint = new Vector3((float)mouseX, (float)mouseY, 1);
+            Vector3 nearPoint = new Vector3(mouseX, mouseY, 0);
+            Vector3 farPoint = new Vector3(mouseX, mouseY, 1);
 
             // Identity world so Unproject returns world coordinates rather than some model's local
             // ones.
@@ -158,8 +158,7 @@ namespace XNA4Model
             Vector3 direction = farVector - nearVector;
             // Normalized so Intersects reports distances in world units.
             direction.Normalize();
-            Ray pickRay = new Ray(nearVector, direction);
-            return pickRay;
+            return new Ray(nearVector, direction);
         }
 
         /// <summary>
@@ -188,7 +187,7 @@ namespace XNA4Model
                               Matrix.CreateTranslation(modelPosition);
                 // Camera matrices are copied every frame before base.Update and base.Draw run, so
                 // the nodes draw with this frame's view.
-                model.View = camera.View; ;
+                model.View = camera.View;
                 model.Projection = camera.Projection;
             }            
             base.Update(gameTime);
